@@ -528,7 +528,7 @@ namespace selreBex
             int iResult = 0;
             try
             {
-                IniFile ini = new IniFile(AppDomain.CurrentDomain.BaseDirectory + "draraTraSUNDLL.dta");
+                IniFile ini = new IniFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "draraTraSUNDLL.dta"));
                 string strResult = "";
                 string strExpCount = "";
                 string strExpMod = "";
@@ -559,7 +559,7 @@ namespace selreBex
 
                 if (ini.IniReadValue("Settings", "Log").ToUpper() == "TRUE")
                 {
-                    FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(AppDomain.CurrentDomain.BaseDirectory + "draraTraSUNDLL.dll");
+                    FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "draraTraSUNDLL.dll"));
                     Log.Enabled = true;
                     Log.LogWrite("Settings Loaded from .dta using DLL Version " + fvi.FileVersion);
                 }
@@ -603,7 +603,7 @@ namespace selreBex
             string strResult = "-232";
             try
             {
-                IniFile ini = new IniFile(AppDomain.CurrentDomain.BaseDirectory + "draraTraSUNDLL.dta");
+                IniFile ini = new IniFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "draraTraSUNDLL.dta"));
                 strResult = ini.IniReadValue("Settings", strSetting);
             }
             catch (Exception ex)
@@ -620,7 +620,7 @@ namespace selreBex
             try
             {
                 if (string.IsNullOrEmpty(strSetting) || string.IsNullOrEmpty(strValue)) { return; }
-                IniFile ini = new IniFile(AppDomain.CurrentDomain.BaseDirectory + "draraTraSUNDLL.dta");
+                IniFile ini = new IniFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "draraTraSUNDLL.dta"));
                 ini.IniWriteValue("Settings", strSetting, strValue);
             }
             catch (Exception ex)
@@ -649,7 +649,7 @@ namespace selreBex
             m_dllPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             try
             {
-                using (StreamWriter w = File.AppendText(m_dllPath + "\\draraTraSUNDLL.log"))
+                using (StreamWriter w = File.AppendText(Path.Combine(m_dllPath, "draraTraSUNDLL.log")))
                 {
                     Log(logMessage, w);
                 }
