@@ -119,7 +119,7 @@ namespace selreBex
             int iResult = -175;
             try
             {
-                iResult = RequestPIN(SelectionNumber, "demo_customer", "YOUR_CUSTOMER_PASSWORD");
+                iResult = RequestPIN(SelectionNumber, LoadSetting("Bradevio_Cust_ID"), LoadSetting("Bradevio_Cust_Pass"));
             }
             catch (Exception ex)
             {
@@ -173,8 +173,8 @@ namespace selreBex
 
                 // build keyparameters string to pass 
                 strkeyparam += ("/index.php");
-                strkeyparam += ("?cust_id=" + strCust_ID);
-                strkeyparam += ("&cust_pass=" + strCust_Pass);
+                strkeyparam += ("?cust_id=" + Uri.EscapeDataString(strCust_ID));
+                strkeyparam += ("&cust_pass=" + Uri.EscapeDataString(strCust_Pass));
                 strkeyparam += ("&time=" + strCurrDate);
                 strkeyparam += ("&size=" + intSize.ToString());
                 strkeyparam += ("&computer_name=" + (strFull_Hostname).Substring(0, Math.Min(50, strFull_Hostname.Length)));
@@ -248,8 +248,8 @@ namespace selreBex
 
                 // build keyparameters string to pass 
                 strKeyParam += ("/soldout.php");
-                strKeyParam += ("?cust_id=" + strCust_ID);
-                strKeyParam += ("&cust_pass=" + strCust_Pass);
+                strKeyParam += ("?cust_id=" + Uri.EscapeDataString(strCust_ID));
+                strKeyParam += ("&cust_pass=" + Uri.EscapeDataString(strCust_Pass));
                 strKeyParam += ("&time=" + strCurrDate);
 
                 Log.LogWrite("Making WebRequest for SoldOut");

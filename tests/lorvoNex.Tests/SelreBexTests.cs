@@ -23,7 +23,7 @@ namespace selreBex.Tests
             public Server()
             {
                 string strAccounts = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "test-accounts.txt");
-                File.WriteAllLines(strAccounts, new string[] { "pos_customer pos_password 1000", "demo_customer YOUR_CUSTOMER_PASSWORD 1000", "low_stock low_password 2" });
+                File.WriteAllLines(strAccounts, new string[] { "pos_customer pos_password 1000", "bradevio_customer bradevio_password 1000", "low_stock low&pass+word 2" });
                 m_server = new PinServer(strAccounts, "http://localhost:" + iPrimary + "/", "http://localhost:" + iBackup + "/");
                 m_server.Start();
             }
@@ -55,6 +55,7 @@ namespace selreBex.Tests
         void WriteDta(params string[] strOverrides)
         {
             List<string> lines = new List<string> { "[Settings]", "Cust_ID=pos_customer", "Cust_Pass=pos_password",
+                "Bradevio_Cust_ID=bradevio_customer", "Bradevio_Cust_Pass=bradevio_password",
                 "RequestURL=http://localhost:" + m_server.iPrimary, "BackupURL=http://localhost:" + m_server.iBackup, "ExpCount=1", "ModCount=1000" };
             foreach (string strOverride in strOverrides)
             {
@@ -98,7 +99,7 @@ namespace selreBex.Tests
         [Fact]
         public void SoldOutOnceTheStockIsUsedUp()
         {
-            WriteDta("Cust_ID=low_stock", "Cust_Pass=low_password");
+            WriteDta("Cust_ID=low_stock", "Cust_Pass=low&pass+word"); // sent escaped
             Assert.Equal(0, SelreBex.Check_SoldOut_Condition(1, 1, 3));
             SelreBex.Get_draraTra_UserPIN(3);
             SelreBex.Get_draraTra_UserPIN(3);
