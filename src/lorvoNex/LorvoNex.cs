@@ -16,8 +16,8 @@ namespace selreBex
     {
         static LogWriter Log = new LogWriter("");
         static bool _UseProxy = false;
-        static int _Timeout1 = 2000;
-        static int _Timeout2 = 2000;
+        static int _TimeoutMain = 2000;
+        static int _TimeoutBackup = 2000;
         static string _RequestURL = "";
         static string _BackupURL = "";
         static int _ExpiryMod = 20;
@@ -300,15 +300,15 @@ namespace selreBex
 
                 if (strRequestURL.IndexOf(_BackupURL) >= 0) //backupserver
                 {
-                    Log.LogWrite("using Backup Server - Timeout for this request set to " + _Timeout2.ToString() + "ms");
+                    Log.LogWrite("using Backup Server - Timeout for this request set to " + _TimeoutBackup.ToString() + "ms");
                     Log.LogWrite("Waiting for response from Backup Server at: " + _BackupURL.ToString());
-                    wrPIN.Timeout = _Timeout2;
+                    wrPIN.Timeout = _TimeoutBackup;
                 }
                 else //main server
                 {
-                    Log.LogWrite("using Main Server - Timeout for this request set to " + _Timeout1.ToString() + "ms");
+                    Log.LogWrite("using Main Server - Timeout for this request set to " + _TimeoutMain.ToString() + "ms");
                     Log.LogWrite("Waiting for response from Primary Server at: " + _RequestURL.ToString());
-                    wrPIN.Timeout = _Timeout1;
+                    wrPIN.Timeout = _TimeoutMain;
                 }
 
                 if (!_UseProxy)
@@ -546,15 +546,15 @@ namespace selreBex
                 _BackupURL = strBackupURL;
 
                 strResult = ini.IniReadValue("Settings", "TimeoutMain");
-                if (String.IsNullOrEmpty(strResult)) { _Timeout1 = 2000; }
-                else if (Int32.TryParse(strResult, out intResult)) { _Timeout1 = intResult; }
-                else { _Timeout1 = 2000; }
+                if (String.IsNullOrEmpty(strResult)) { _TimeoutMain = 2000; }
+                else if (Int32.TryParse(strResult, out intResult)) { _TimeoutMain = intResult; }
+                else { _TimeoutMain = 2000; }
 
                 intResult = 0;
                 strResult = ini.IniReadValue("Settings", "TimeoutBackup");
-                if (String.IsNullOrEmpty(strResult)) { _Timeout2 = 3000; }
-                else if (Int32.TryParse(strResult, out intResult)) { _Timeout2 = intResult; }
-                else { _Timeout2 = 3000; }
+                if (String.IsNullOrEmpty(strResult)) { _TimeoutBackup = 3000; }
+                else if (Int32.TryParse(strResult, out intResult)) { _TimeoutBackup = intResult; }
+                else { _TimeoutBackup = 3000; }
 
 
                 if (ini.IniReadValue("Settings", "Log").ToUpper() == "TRUE")
