@@ -87,8 +87,7 @@ namespace selreBex
         {
             try
             {
-                var is64BitProcess = System.Environment.Is64BitProcess;
-                return is64BitProcess ? " x64 " : " x32";
+                return System.Environment.Is64BitProcess ? " x64 " : " x32";
             }
             catch (Exception ex)
             {
@@ -301,13 +300,13 @@ namespace selreBex
                 if (strRequestURL.IndexOf(_BackupURL) >= 0) //backupserver
                 {
                     Log.LogWrite("using Backup Server - Timeout for this request set to " + _TimeoutBackup.ToString() + "ms");
-                    Log.LogWrite("Waiting for response from Backup Server at: " + _BackupURL.ToString());
+                    Log.LogWrite("Waiting for response from Backup Server at: " + _BackupURL);
                     wrPIN.Timeout = _TimeoutBackup;
                 }
                 else //main server
                 {
                     Log.LogWrite("using Main Server - Timeout for this request set to " + _TimeoutMain.ToString() + "ms");
-                    Log.LogWrite("Waiting for response from Primary Server at: " + _RequestURL.ToString());
+                    Log.LogWrite("Waiting for response from Primary Server at: " + _RequestURL);
                     wrPIN.Timeout = _TimeoutMain;
                 }
 
@@ -372,13 +371,13 @@ namespace selreBex
                 {
                     Log.LogWrite("WebException - Status: " + wEx.Status.ToString());
                     Log.LogWrite("WebException - wEx:    " + wEx.ToString());
-                    Log.LogWrite("WebException - StackTrace: " + wEx.StackTrace.ToString());
+                    Log.LogWrite("WebException - StackTrace: " + wEx.StackTrace);
                     Log.LogWrite("WebException - No HTTP status code available.");
                     Log.LogWrite("WebException... Time Elapsed = " + RequestTimer.Elapsed);
                     Log.LogWrite("");
                 }
                 RequestTimer.Stop();
-                if (wEx.Status.ToString() == "Timeout")
+                if (wEx.Status == WebExceptionStatus.Timeout)
                 {
                     return "-408";
                 }
@@ -394,10 +393,10 @@ namespace selreBex
                 Console.WriteLine(ex.Message);
                 Console.Read();
 
-                Log.LogWrite("DLL Exception Error -225 = " + ex.Message.ToString());
-                Log.LogWrite("Exception - StackTrace: " + ex.StackTrace.ToString());
+                Log.LogWrite("DLL Exception Error -225 = " + ex.Message);
+                Log.LogWrite("Exception - StackTrace: " + ex.StackTrace);
                 Log.LogWrite(ex.Message);
-                ShowMessage("DLL Exception Error -225\n\r\n\r" + ex.Message.ToString());
+                ShowMessage("DLL Exception Error -225\n\r\n\r" + ex.Message);
 
             }
             return strResponseReceived;
