@@ -1,11 +1,9 @@
 using System;
 
 using System.IO;
-using System.IO.Ports;
 using System.Net;
 using System.Text;
 using System.Windows.Forms;
-using System.Threading;
 using System.Diagnostics;
 
 
